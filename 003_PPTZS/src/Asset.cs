@@ -366,7 +366,7 @@ namespace PPTZS
         {
             get
             {
-                return Path.Combine(BaseDir, row.sha1 + "\\");
+                return Path.Combine(BaseDir, row.sha1 + Path.DirectorySeparatorChar);
             }
         }
 

@@ -40,7 +40,7 @@ namespace PPTZS
             }
             catch (ArgumentException)
             {
-                _js.CallBack(progress_callback,0, PPTZSMain.Properties.Resources.samedownload, string.Empty);
+                _js.CallBack(progress_callback,0, PPTZSMain.Properties.Resources.samedownload, "\"\"");
                 return;
             }
             wc.DownloadFileAsync(new Uri(url), localFile, extraData);

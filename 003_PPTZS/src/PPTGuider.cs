@@ -44,6 +44,7 @@ namespace PPTZS
             set
             {
                 pa = value;
+                pa.WindowSelectionChange += pa_WindowSelectionChange;
             }
         }
 

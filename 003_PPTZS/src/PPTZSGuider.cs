@@ -222,7 +222,7 @@ namespace PPTZS
                     if (ret.StartsWith("http"))
                     {
                         ret = ret.Trim();
-                        Process.Start(ret);
+                        CommonTool.Open(ret);
                         return;
                     }
                 }

@@ -21,4 +21,23 @@ namespace PPTZS
     }
 
     public delegate void WebBrowserNavigateErrorEventHandler(object sender, WebBrowserNavigateErrorEventArgs e);
+
+    /// <summary>
+    /// The data of DWebBrowserEvents2.NavigateError.
+    /// </summary>
+    public class WebBrowserNavigateErrorEventArgs : EventArgs
+    {
+        public WebBrowserNavigateErrorEventArgs(string url, string frame, int statusCode, bool cancel)
+        {
+            Url = url;
+            Frame = frame;
+            StatusCode = statusCode;
+            Cancel = cancel;
+        }
+
+        public string Url { get; private set; }
+        public string Frame { get; private set; }
+        public int StatusCode { get; private set; }
+        public bool Cancel { get; set; }
+    }
 }
