@@ -62,8 +62,9 @@ namespace PPTZS.Tests
             ApplicationClass app = Start(TestEnv.UniqueDeck());
             app.SelectSlides(1, 2);
             AppConfig.Instance.ShowAddSuccessMessage = true.ToString();
-            var seen = Ui.Run(() => connect.OnAdd(null), Ui.Fill("btnOK", "tbTitle", "two slides", "tbNote", "a note"), Ui.Close(DialogResult.OK));
+            var seen = Ui.Run(() => connect.OnAdd(null), Ui.Fill("btnOK", "tbTitle", "two slides", "tbNote", "a note"), Ui.Fill("btnOK", "cbNotShow", "True"));
             Assert.Equal(2, seen.Count);
+            Assert.Equal(false.ToString(), AppConfig.Instance.ShowAddSuccessMessage);
             Asset asset = Newest();
             Assert.Equal("two slides", asset.row.title);
             Assert.Equal("a note", asset.row.note);
@@ -117,6 +118,37 @@ namespace PPTZS.Tests
             Slide slide = app.ActivePresentation.Slides[2];
             Assert.Equal(2, slide.Shapes.Count);
             Assert.Equal(app.ActivePresentation.Slides[1].Shapes[0].Text, slide.Shapes[1].Text);
+        }
+
+        [Fact]
+        public void SettingsAreSavedOnOk()
+        {
+            Start(TestEnv.UniqueDeck());
+            string old = AppConfig.Instance.DownloadPath, path = Path.Combine(TestEnv.Dir, "library");
+            Ui.Run(() => connect.OnSettings(null), Ui.Fill("btnOK", "tbDownloadPath", path, "tbServer", "127.0.0.1:1", "cbShowAddSuccess", "False"));
+            Assert.Equal(path, AppConfig.Instance.DownloadPath);
+            Assert.Equal("http://127.0.0.1:1/assets", ServerSelector.Instance.mainUrl);
+            Assert.Equal(false.ToString(), AppConfig.Instance.ShowAddSuccessMessage);
+            Ui.Run(() => connect.OnSettings(null), Ui.Fill("btnCancel", "tbServer", "elsewhere"));
+            Assert.Equal("127.0.0.1:1", AppConfig.Instance.DefaultServer);
+            AppConfig.Instance.DownloadPath = old;
+        }
+
+        [Fact]
+        public void TheNetWindowHearsANavigationError()
+        {
+            Start(TestEnv.UniqueDeck());
+            connect.OnNet(null);
+            var browser = (NavigateErrorWebBrowser)FrmNetAsset.instance.Controls.Find("browser", true)[0];
+            WebBrowserNavigateErrorEventArgs heard = null;
+            browser.NavigateError += (s, e) => heard = e;
+            object url = "http://127.0.0.1:1/assets", frame = "", status = 404;
+            bool cancel = false;
+            new NavigateErrorSink(browser).NavigateError(null, ref url, ref frame, ref status, ref cancel);
+            Assert.Equal("http://127.0.0.1:1/assets", heard.Url);
+            Assert.Equal(404, heard.StatusCode);
+            FrmNetAsset.instance.Close();
+            Assert.Null(FrmNetAsset.instance);
         }
 
         [Fact]

@@ -7,8 +7,8 @@ using System.Windows.Forms;
 namespace PPTZS.Tests
 {
     /// <summary>
-    /// Answers the modal windows a job opens, in the order they show, as a user would; returns the
-    /// text of each (for a message box: its message).
+    /// Answers the modal windows a job opens that have a button to press, in the order they show,
+    /// as a user would; returns the text of each (for a message box: its message).
     /// </summary>
     static class Ui
     {
@@ -20,7 +20,7 @@ namespace PPTZS.Tests
             {
                 timer.Tick += (s, e) =>
                 {
-                    Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal && !answered.Contains(f));
+                    Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal && !answered.Contains(f) && f.Controls.OfType<Button>().Any());
                     if (form == null || answered.Count == answers.Length)
                     {
                         return;

@@ -116,8 +116,8 @@ namespace PPTZS
         /// a container 600 high and a height of 90 give a SplitterDistance of 505.
         /// </summary>
         public void ShowAD(Boolean isTrue, int height){
-            this.splitContainer2.SplitterDistance = this.splitContainer2.Size.Height - height - 5;
             this.splitContainer2.Panel2Collapsed = !isTrue;
+            this.splitContainer2.SplitterDistance = this.splitContainer2.Size.Height - height - 5;
         }
         private void InitializeComponent()
         {
@@ -989,12 +989,12 @@ namespace PPTZS
                         // An empty group has no asset rows to move, so only the node is removed.
                         if (typesCountDic[tag.type_id] == 0)
                         {
-                            this.tvTypes.Nodes.Remove(tn);
+                            tn.Remove();
                             success = true;
                         }
                         else if (SQLiteHelper.Instance.Update("assets", values, "type_id=" + tag.type_id.ToString()))
                         {
-                            this.tvTypes.Nodes.Remove(tn);
+                            tn.Remove();
                             typesCountDic[0] += typesCountDic[tag.type_id];
                             typesCountDic.Remove(tag.type_id);
                             this.refreshAssetTypeTitle();
