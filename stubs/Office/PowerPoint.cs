@@ -442,7 +442,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public void Copy()
         {
-            Deck.Copy(Deck.ShapeFormat, list, Deck.Draw(list, Color.White, 720, 36 * list.Count + 36, 1, 1));
+            Deck.Copy(Deck.ShapeFormat, list, Deck.Draw(list, Color.White, 360, 36 * list.Count + 252, 1, 1));
         }
     }
 
