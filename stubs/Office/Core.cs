@@ -87,12 +87,6 @@ namespace Microsoft.Office.Core
         object Context { get; }
     }
 
-    public interface IRibbonUI
-    {
-        void Invalidate();
-        void InvalidateControl(string ControlID);
-    }
-
     public class CommandBars
     {
         ApplicationClass app;
