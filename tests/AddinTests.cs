@@ -27,27 +27,11 @@ namespace PPTZS.Tests
             AppConfig.Instance.AutoUpdate = false.ToString();
         }
 
-        ApplicationClass Start(string deck)
-        {
-            ApplicationClass app = new ApplicationClass();
-            Array custom = new object[0];
-            connect.OnConnection(app, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref custom);
-            string file = Path.Combine(TestEnv.Dir, Path.GetRandomFileName() + ".pptx");
-            File.WriteAllText(file, deck);
-            app.OpenDeck(file);
-            return app;
-        }
-
-        Asset Newest()
-        {
-            return Asset.fromData(Convert.ToInt32(SQLiteHelper.Instance.ExecuteScalar("select max(id) from assets")));
-        }
-
         [Fact]
         public void StartCountsTheRunAndEveryRibbonCallbackExists()
         {
             int runs = AppConfig.Instance.RunTime == "" ? 0 : int.Parse(AppConfig.Instance.RunTime);
-            Start(TestEnv.UniqueDeck());
+            TestEnv.Start(connect, TestEnv.UniqueDeck());
             Assert.Equal((runs + 1).ToString(), AppConfig.Instance.RunTime);
 
             var callbacks = XDocument.Parse(connect.GetCustomUI("Microsoft.PowerPoint.Presentation")).Descendants()
@@ -59,13 +43,13 @@ namespace PPTZS.Tests
         [Fact]
         public void SlidesAreAddedOnceAndUsedFromTheGallery()
         {
-            ApplicationClass app = Start(TestEnv.UniqueDeck());
+            ApplicationClass app = TestEnv.Start(connect, TestEnv.UniqueDeck());
             app.SelectSlides(1, 2);
             AppConfig.Instance.ShowAddSuccessMessage = true.ToString();
             var seen = Ui.Run(() => connect.OnAdd(null), Ui.Fill("btnOK", "tbTitle", "two slides", "tbNote", "a note"), Ui.Fill("btnOK", "cbNotShow", "True"));
             Assert.Equal(2, seen.Count);
             Assert.Equal(false.ToString(), AppConfig.Instance.ShowAddSuccessMessage);
-            Asset asset = Newest();
+            Asset asset = TestEnv.NewestAsset();
             Assert.Equal("two slides", asset.row.title);
             Assert.Equal("a note", asset.row.note);
             Assert.True(File.Exists(asset.ZipFile));
@@ -91,7 +75,7 @@ namespace PPTZS.Tests
         [Fact]
         public void AReadOnlyPresentationIsRefused()
         {
-            ApplicationClass app = Start(TestEnv.UniqueDeck());
+            ApplicationClass app = TestEnv.Start(connect, TestEnv.UniqueDeck());
             string file = Path.Combine(TestEnv.Dir, Path.GetRandomFileName() + ".pptx");
             File.WriteAllText(file, TestEnv.UniqueDeck());
             app.Presentations.Open(file, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoTrue);
@@ -105,11 +89,11 @@ namespace PPTZS.Tests
         [Fact]
         public void AShapeIsAddedAndPastedIntoTheCurrentSlide()
         {
-            ApplicationClass app = Start(TestEnv.UniqueDeck());
+            ApplicationClass app = TestEnv.Start(connect, TestEnv.UniqueDeck());
             app.SelectShapes(1, false, 1);
             AppConfig.Instance.ShowAddSuccessMessage = false.ToString();
             Ui.Run(() => connect.OnAdd(null), Ui.Fill("btnOK", "tbTitle", "shape"));
-            Asset asset = Newest();
+            Asset asset = TestEnv.NewestAsset();
             Assert.IsType<ShapeAsset>(asset);
             Assert.Equal(MsoShapeType.msoTextBox.ToString(), asset.row.msoShapeType);
 
@@ -123,7 +107,7 @@ namespace PPTZS.Tests
         [Fact]
         public void SettingsAreSavedOnOk()
         {
-            Start(TestEnv.UniqueDeck());
+            TestEnv.Start(connect, TestEnv.UniqueDeck());
             string old = AppConfig.Instance.DownloadPath, path = Path.Combine(TestEnv.Dir, "library");
             Ui.Run(() => connect.OnSettings(null), Ui.Fill("btnOK", "tbDownloadPath", path, "tbServer", "127.0.0.1:1", "cbShowAddSuccess", "False"));
             Assert.Equal(path, AppConfig.Instance.DownloadPath);
@@ -137,7 +121,7 @@ namespace PPTZS.Tests
         [Fact]
         public void TheNetWindowHearsANavigationError()
         {
-            Start(TestEnv.UniqueDeck());
+            TestEnv.Start(connect, TestEnv.UniqueDeck());
             connect.OnNet(null);
             var browser = (NavigateErrorWebBrowser)FrmNetAsset.instance.Controls.Find("browser", true)[0];
             WebBrowserNavigateErrorEventArgs heard = null;
@@ -154,7 +138,7 @@ namespace PPTZS.Tests
         [Fact]
         public void ATemplateAssetAppliesItsDesign()
         {
-            ApplicationClass app = Start(TestEnv.UniqueDeck());
+            ApplicationClass app = TestEnv.Start(connect, TestEnv.UniqueDeck());
             string dir = Path.Combine(TestEnv.Dir, Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "1.pptx"), "slide Sunset #FF8800\n# " + Guid.NewGuid() + "\n");

@@ -30,7 +30,7 @@ namespace PPTZS.Tests
                 process = Process.Start(new ProcessStartInfo("mono", Path.Combine(ProgramRunner.BinDir, "ServerStandIn.exe") + " " + port + " " + Data) { UseShellExecute = false });
                 AppConfig.Instance.DefaultServer = "127.0.0.1:" + port;
                 ServerSelector.Instance.reconnectServer();
-                Until(() =>
+                TestEnv.Until(() =>
                 {
                     try
                     {
@@ -61,21 +61,9 @@ namespace PPTZS.Tests
             AppConfig.Instance.AutoUpdate = false.ToString();
         }
 
-        static void Until(Func<bool> done)
-        {
-            for (int i = 0; i < 200 && !done(); i++)
-            {
-                System.Windows.Forms.Application.DoEvents();
-                Thread.Sleep(50);
-            }
-            Assert.True(done());
-        }
-
         void Start()
         {
-            app = TestEnv.OpenDeck(TestEnv.UniqueDeck());
-            Array custom = new object[0];
-            connect.OnConnection(app, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref custom);
+            app = TestEnv.Start(connect, TestEnv.UniqueDeck());
         }
 
         /// <summary>Adds the first slide with "share" ticked and waits until the server holds the asset.</summary>
@@ -85,7 +73,7 @@ namespace PPTZS.Tests
             app.SelectSlides(1);
             AppConfig.Instance.ShowAddSuccessMessage = false.ToString();
             Ui.Run(() => connect.OnAdd(null), Ui.Fill("btnOK", "tbTitle", title, "cbShare", "True"));
-            Asset asset = Asset.fromData(Convert.ToInt32(SQLiteHelper.Instance.ExecuteScalar("select max(id) from assets")));
+            Asset asset = TestEnv.NewestAsset();
             TestEnv.WaitForFile(Path.Combine(server.Data, "files", asset.row.sha1, "1.PNG"));
             return asset;
         }
@@ -118,16 +106,16 @@ namespace PPTZS.Tests
             var js = new JSHelper(new WebBrowser());
             string big = Path.Combine(AppConfig.Instance.DownloadPath, "big.zip");
             Request(js, "DownloadFile", "big");
-            Until(() => File.Exists(big));
+            TestEnv.Until(() => File.Exists(big));
             Request(js, "DownloadFile", sha1);
             Assert.Equal(1, (int)Request(js, "CancelDownload")["status"]);
-            Until(() => !File.Exists(big));
+            TestEnv.Until(() => !File.Exists(big));
             Assert.False(File.Exists(zip));
             Assert.Equal(0, (int)Request(js, "CancelDownload")["status"]);
 
             Request(js, "DownloadFile", sha1);
             long size = new FileInfo(Path.Combine(server.Data, "files", sha1 + ".zip")).Length;
-            Until(() => File.Exists(zip) && new FileInfo(zip).Length == size);
+            TestEnv.Until(() => File.Exists(zip) && new FileInfo(zip).Length == size);
             Assert.True(js.AssetVerify(sha1, "ppSelectionSlides", pv, password, 1));
             Presentation p = app.ActivePresentation;
             js.AssetUse(sha1, "ppSelectionSlides", pv, password, 1, false);
@@ -169,7 +157,7 @@ namespace PPTZS.Tests
             var seen = Ui.Run(() =>
             {
                 Start();
-                Until(() => shown);
+                TestEnv.Until(() => shown);
             }, f =>
             {
                 shown = true;

@@ -46,13 +46,21 @@ namespace PPTZS.Tests
             return opened;
         }
 
-        /// <summary>Waits up to five seconds for a file that another thread or program writes, and reads it.</summary>
+        /// <summary>Waits up to ten seconds, letting window messages through, until done holds.</summary>
+        public static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+            Xunit.Assert.True(done());
+        }
+
+        /// <summary>Waits for a file that another thread or program writes, and reads it.</summary>
         public static string WaitForFile(string file)
         {
-            for (int i = 0; i < 50 && !File.Exists(file); i++)
-            {
-                System.Threading.Thread.Sleep(100);
-            }
+            Until(() => File.Exists(file));
             return File.ReadAllText(file).Trim();
         }
 
@@ -65,6 +73,21 @@ namespace PPTZS.Tests
             File.WriteAllText(file, deck);
             app.OpenDeck(file);
             return app;
+        }
+
+        /// <summary>Opens a deck and starts the add-in on it, as PowerPoint does.</summary>
+        public static ApplicationClass Start(Connect connect, string deck)
+        {
+            ApplicationClass app = OpenDeck(deck);
+            Array custom = new object[0];
+            connect.OnConnection(app, Extensibility.ext_ConnectMode.ext_cm_Startup, null, ref custom);
+            return app;
+        }
+
+        /// <summary>The asset added last.</summary>
+        public static Asset NewestAsset()
+        {
+            return Asset.fromData(Convert.ToInt32(SQLiteHelper.Instance.ExecuteScalar("select max(id) from assets")));
         }
 
         /// <summary>A deck of two slides whose text no other test uses.</summary>
