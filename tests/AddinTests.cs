@@ -12,7 +12,7 @@ namespace PPTZS.Tests
 {
     public class AddinTests
     {
-        class Control : IRibbonControl
+        internal class Control : IRibbonControl
         {
             public string Id { get; set; }
             public string Tag { get; set; }

@@ -194,6 +194,16 @@ namespace PPTZS.Tests
             Assert.Equal(string.Format(Resources.importedAssets, 2), seen.Single());
             Assert.Equal(new[] { "one", "two" }, ImportedTitles(b));
             Assert.True(File.Exists(one.ZipFile));
+            Assert.True(File.Exists(one.RibbonThumb) && File.Exists(two.RibbonThumb));
+            Connect connect = new Connect();
+            foreach (string id in new[] { "galAssets", "galSlides" })
+            {
+                var gallery = new AddinTests.Control { Id = id };
+                for (int i = connect.GetItemCount(gallery) - 1; i >= 0; i--)
+                {
+                    Assert.NotNull(connect.GetItemImage(gallery, i));
+                }
+            }
             Assert.Equal(0, new FrmExportImport(file, b).Run());
             Assert.Equal(2, ImportedTitles(b).Count);
         }

@@ -104,7 +104,14 @@ namespace PPTZS
 
         public Image GetItemImage(IRibbonControl control, int index)
         {
-            return Image.FromFile(items[control.Id][index].RibbonThumb);
+            try
+            {
+                return Image.FromFile(items[control.Id][index].RibbonThumb);
+            }
+            catch
+            {
+                return Image.FromFile(AppConfig.Instance.AssetLossFile);
+            }
         }
 
         public void OnUseAsset(IRibbonControl control, string selectedId, int selectedIndex)

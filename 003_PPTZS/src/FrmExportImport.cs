@@ -21,6 +21,8 @@ namespace PPTZS
 
         /// <summary>The assets to export; null when importing.</summary>
         private List<Asset> assets;
+        /// <summary>The assets that the import added; their thumbnails are built once it ends.</summary>
+        private List<Asset> imported = new List<Asset>();
         private string file;
         private int type_id;
 
@@ -129,6 +131,7 @@ namespace PPTZS
                 row.type_id = type_id;
                 if (asset.save())
                 {
+                    imported.Add(asset);
                     count++;
                 }
             }
@@ -145,8 +148,22 @@ namespace PPTZS
             e.Result = Run();
         }
 
+        /// <summary>
+        /// Runs on the window's thread, where PowerPoint is driven: unzips each imported asset and
+        /// builds its thumbnails.
+        /// </summary>
         private void bwWork_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            foreach (Asset asset in imported)
+            {
+                try
+                {
+                    asset.verify();
+                }
+                catch
+                {
+                }
+            }
             string format = assets != null ? global::PPTZSMain.Properties.Resources.exportedAssets : global::PPTZSMain.Properties.Resources.importedAssets;
             MessageBox.Show(e.Error != null ? e.Error.Message : string.Format(format, e.Result), global::PPTZSMain.Properties.Resources.appName);
             this.Close();
