@@ -118,7 +118,6 @@ namespace PPTZS
         {
             CommonTool.unzip(file, temp, "");
             List<AssetRow> rows = (List<AssetRow>)CommonTool.unSerialAndUnCompressObject(Path.Combine(temp, RowsFile));
-            int count = 0;
             foreach (AssetRow row in rows)
             {
                 Asset asset = Asset.fromData(row);
@@ -132,10 +131,9 @@ namespace PPTZS
                 if (asset.save())
                 {
                     imported.Add(asset);
-                    count++;
                 }
             }
-            return count;
+            return imported.Count;
         }
 
         private void FrmExportImport_Shown(object sender, EventArgs e)
