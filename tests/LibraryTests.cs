@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -56,11 +57,18 @@ namespace PPTZS.Tests
         [Fact]
         public void SavedAssetReadsBackVerifiesFromItsZipAndDeletes()
         {
-            TestEnv.OpenDeck(TestEnv.UniqueDeck()).SelectSlides(1, 2);
+            var app = TestEnv.OpenDeck(TestEnv.UniqueDeck());
+            app.SelectSlides(1, 2);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
             Asset asset = Asset.fromPPT();
+            CultureInfo.CurrentCulture = culture;
+            asset.row.title = "first";
+            Assert.True(asset.save());
             asset.row.title = "two 'slides'";
             asset.row.note = "note";
             Assert.True(asset.save());
+            Assert.Equal(1L, SQLiteHelper.Instance.ExecuteScalar("select count(*) from assets where sha1='" + asset.row.sha1 + "'"));
             int id = Convert.ToInt32(SQLiteHelper.Instance.ExecuteScalar("select max(id) from assets"));
 
             Asset back = Asset.fromData(id);
@@ -68,10 +76,12 @@ namespace PPTZS.Tests
             Assert.Equal(asset.row.sha1, back.row.sha1);
             Assert.Equal("two 'slides'", back.row.title);
             Assert.Equal(2, back.row.slideCount);
+            Assert.Equal(12, back.row.pv);
             Assert.Equal(CommonTool.getPasswordFromSha1(back.row.sha1), back.row.password);
 
             Directory.Delete(back.UnpackDir, true);
             Assert.True(back.verify());
+            Assert.Equal(1, app.Presentations.Count);
             Assert.True(File.Exists(back.MainFile));
             Assert.All(back.SlideThumbs, f => Assert.True(File.Exists(f)));
             Assert.All(back.RibbonThumbs, f => Assert.True(File.Exists(f)));

@@ -34,7 +34,6 @@ namespace PPTZS.Tests
             asset.row.title = title;
             asset.row.type_id = typeId;
             asset.save();
-            asset.row.id = Count("select max(id) from assets");
             return asset;
         }
 
@@ -113,6 +112,7 @@ namespace PPTZS.Tests
             int a = NewGroup(), b = NewGroup();
             Asset used = AddAsset("used", a);
             AddAsset("deleted", a);
+            AddAsset("deleted too", a);
             AddAsset("kept", a);
             var app = TestEnv.OpenDeck(TestEnv.UniqueDeck());
             Open(a);
@@ -133,15 +133,15 @@ namespace PPTZS.Tests
             Ui.Run(() => Item("toolStrip1", "btnModify").PerformClick(), Ui.Fill("btnOK", "tbTitle", "moved", "tbNote", "n", "cbGroup", group));
             Assert.Equal(b, Asset.fromData(used.row.id).row.type_id);
             Assert.Equal("moved", Asset.fromData(used.row.id).row.title);
-            Assert.EndsWith("(2)", Node(a).Text);
+            Assert.EndsWith("(3)", Node(a).Text);
             Assert.EndsWith("(1)", Node(b).Text);
-            Assert.Equal(2, list.Items.Count);
+            Assert.Equal(3, list.Items.Count);
 
-            list.Items.First(i => i.Text == "deleted").Selected = true;
+            list.Items.Where(i => i.Text.StartsWith("deleted")).ToList().ForEach(i => i.Selected = true);
             Ui.Run(() => Item("toolStrip1", "btnDelete").PerformClick(), Ui.Close(DialogResult.Cancel));
-            Assert.Equal(2, Count("select count(*) from assets where type_id=" + a));
-            var seen = Ui.Run(() => Raise(list, "OnKeyDown", new KeyEventArgs(Keys.Delete)), Ui.Close(DialogResult.OK));
-            Assert.Equal(string.Format(Resources.deleteSure, 1), seen.Single());
+            Assert.Equal(3, Count("select count(*) from assets where type_id=" + a));
+            var seen = Ui.Run(() => Raise(list, "OnKeyDown", new KeyEventArgs(Keys.Delete)), Ui.Close(DialogResult.OK), Ui.Close(DialogResult.OK));
+            Assert.Equal(string.Format(Resources.deleteSure, 2), seen.Single());
             Assert.Equal("kept", ((Asset)list.Items.Single().VirtualItemKey).row.title);
             Assert.EndsWith("(1)", Node(a).Text);
         }
@@ -151,7 +151,12 @@ namespace PPTZS.Tests
         {
             int a = NewGroup();
             Asset dragged = AddAsset("dragged", a);
+            AddAsset("dragged too", a);
             Open(a);
+            TreeNode group = Node(a);
+            tree.SelectedNode = group;
+            Raise(tree, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, group.Bounds.X + 3, group.Bounds.Y + 3, 0));
+            Assert.False(group.IsEditing);
             Item("menuTypes", "newTypeMenu").PerformClick();
             int g = Count("select max(id) from assetType");
             TreeNode node = tree.Nodes[0].Nodes.Cast<TreeNode>().Last();
@@ -165,7 +170,7 @@ namespace PPTZS.Tests
             Point target = tree.PointToScreen(new Point(node.Bounds.X + 5, node.Bounds.Y + 5));
             Raise(tree, "OnDragDrop", new DragEventArgs(new DataObject(list.SelectedItems), 0, target.X, target.Y, DragDropEffects.Move, DragDropEffects.Move));
             Assert.Equal(g, Asset.fromData(dragged.row.id).row.type_id);
-            Assert.Equal("charts(1)", node.Text);
+            Assert.Equal("charts(2)", node.Text);
             Assert.EndsWith("(0)", Node(a).Text);
 
             int before = Count("select count(*) from assets where type_id=0");
@@ -173,7 +178,7 @@ namespace PPTZS.Tests
             var seen = Ui.Run(() => Item("menuTypes", "DeleteMenuItem").PerformClick(), Ui.Close(DialogResult.OK));
             Assert.Equal(string.Format(Resources.deleteGroupSure, "charts"), seen.Single());
             Assert.Equal(0, Asset.fromData(dragged.row.id).row.type_id);
-            Assert.Equal(before + 1, Count("select count(*) from assets where type_id=0"));
+            Assert.Equal(before + 2, Count("select count(*) from assets where type_id=0"));
             Assert.Equal(0, Count("select count(*) from assetType where id=" + g));
             Assert.DoesNotContain(node, tree.Nodes[0].Nodes.Cast<TreeNode>());
         }

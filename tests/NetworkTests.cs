@@ -133,6 +133,7 @@ namespace PPTZS.Tests
             JObject r = Request(js, "NoSuchMethod");
             Assert.Equal(0, (int)r["status"]);
             Assert.Equal(Resources.invokeFailed, (string)r["info"]);
+            Assert.Contains("\"'a\"", (string)Request(js, "SQLiteExecuteReader", sql: "select 'a")["info"]);
             string title = Guid.NewGuid().ToString();
             Assert.Equal(1, (int)Request(js, "SQLiteExecute", sql: "insert into assetType(title) values('" + title + "')")["data"]);
             Assert.Equal(title, (string)Request(js, "SQLiteExecuteReader", sql: "select * from assetType where title='" + title + "'")["data"][0]["title"]);

@@ -6,17 +6,17 @@ namespace PPTZSStartup32
     class Program
     {
         /// <summary>
-        /// Binds by name to a native export; returns an HRESULT, which Main discards, so
-        /// registration failure goes unreported.
+        /// Binds by name to a native export; returns an HRESULT, which Main returns as its exit
+        /// code.
         /// </summary>
         [DllImport("PPTZSStartAddin.dll", EntryPoint = ("DllRegisterServer"))]
         public static extern int DllRegisterServer();
-        static void Main(string[] args)
+        static int Main(string[] args)
         {
             CommonTool.InitLanguage();
             CommonTool.RestartAddin();
             // Runs after the language setup and restart calls, so registration is the last step.
-            DllRegisterServer();
+            return DllRegisterServer();
         }
     }
 }

@@ -9,6 +9,7 @@ using PPTZSMain.Properties;
 using System.Net;
 using System.Security.Cryptography;
 using System.Collections;
+using System.Globalization;
 using System.Web;
 
 namespace PPTZS
@@ -261,16 +262,22 @@ namespace PPTZS
             CommonTool.zip(list, tfile, "");
             if (File.Exists(tfile))
             {
-                for (int i = 1; i >= 0; i--)
+                try
                 {
-                    byte[] responseArray = myWebClient.UploadFile(uploadUrl, "POST", tfile);
-                    string args = System.Text.Encoding.UTF8.GetString(responseArray);
-                    if (args == "1")
+                    for (int i = 1; i >= 0; i--)
                     {
-                        break;
+                        byte[] responseArray = myWebClient.UploadFile(uploadUrl, "POST", tfile);
+                        string args = System.Text.Encoding.UTF8.GetString(responseArray);
+                        if (args == "1")
+                        {
+                            break;
+                        }
                     }
                 }
-                File.Delete(tfile);
+                finally
+                {
+                    File.Delete(tfile);
+                }
             }
         }
 
@@ -334,7 +341,7 @@ namespace PPTZS
                 return null;
             }
 
-            row.row.pv = Convert.ToInt32(Convert.ToDouble(PPTGuider.Instance.ppt.Version));
+            row.row.pv = Convert.ToInt32(Convert.ToDouble(PPTGuider.Instance.ppt.Version, CultureInfo.InvariantCulture));
             row.initAssetFromPPT();
             return row;
         }
@@ -473,7 +480,7 @@ namespace PPTZS
                 return null;
             }
             row.row.sha1 = sha1;
-            row.row.pv = Convert.ToInt32(Convert.ToDouble(pv));
+            row.row.pv = Convert.ToInt32(Convert.ToDouble(pv, CultureInfo.InvariantCulture));
             row.row.password = password;
             row.row.slideCount = slideCount;
             return row;
@@ -614,11 +621,16 @@ namespace PPTZS
                 if (row.id < 0)
                 {
                     ret = SQLiteHelper.Instance.Insert("assets", vs);
+                    if (ret)
+                    {
+                        row.id = Convert.ToInt32(SQLiteHelper.Instance.ExecuteScalar("select max(id) from assets where sha1=@p0", new[] { row.sha1 }));
+                    }
                 }
                 else
                 {
                     ret = SQLiteHelper.Instance.Update("assets", vs, "id=" + row.id.ToString());
                 }
+                row.isChange = !ret;
             }
             return ret;
         }

@@ -43,7 +43,15 @@ namespace PPTZS
                 _js.CallBack(progress_callback,0, PPTZSMain.Properties.Resources.samedownload, "\"\"");
                 return;
             }
-            wc.DownloadFileAsync(new Uri(url), localFile, extraData);
+            try
+            {
+                wc.DownloadFileAsync(new Uri(url), localFile, extraData);
+            }
+            catch
+            {
+                _dlTasks.Remove(token);
+                throw;
+            }
         }
 
         public int CancelDownload(string token)

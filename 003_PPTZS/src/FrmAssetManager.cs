@@ -106,10 +106,18 @@ namespace PPTZS
             
             this.splitContainer2.Panel2Collapsed = true;
             this.wbAd.Navigate(ServerSelector.Instance.AdUrl);
-            // The ad page reaches ShowAD through window.external, which works only because the
-            // class is marked ComVisible. The panel stays collapsed until the page calls it.
-            this.wbAd.ObjectForScripting = this;
+            // The ad page reaches ShowAD through window.external, and nothing else of the form.
+            // The panel stays collapsed until the page calls it.
+            this.wbAd.ObjectForScripting = new AdScript(this);
             
+        }
+        /// <summary>What the ad page may call: ShowAD alone.</summary>
+        [System.Runtime.InteropServices.ComVisible(true)]
+        public class AdScript
+        {
+            private readonly FrmAssetManager form;
+            public AdScript(FrmAssetManager form) { this.form = form; }
+            public void ShowAD(Boolean isTrue, int height) { form.ShowAD(isTrue, height); }
         }
         /// <summary>
         /// Sizes the ad panel to the height the page asks for, plus a 5-pixel margin. For example,
@@ -198,7 +206,7 @@ namespace PPTZS
             this.tvTypes.FullRowSelect = true;
             this.tvTypes.HideSelection = false;
             this.tvTypes.ItemHeight = 20;
-            this.tvTypes.LabelEdit = true;
+            this.tvTypes.LabelEdit = false;
             this.tvTypes.Name = "tvTypes";
             this.tvTypes.ShowNodeToolTips = true;
             this.tp.SetToolTip(this.tvTypes, resources.GetString("tvTypes.ToolTip"));
@@ -539,6 +547,7 @@ namespace PPTZS
                         return new Bitmap(img, size);
                     }
                     catch { return null; }
+                    finally { img.Dispose(); }
                 }
                 else return null;
             }
@@ -741,7 +750,7 @@ namespace PPTZS
                 }
                 Asset asset;
                 int oldType;
-                foreach (ImageListViewItem item in items)
+                foreach (ImageListViewItem item in items.ToList())
                 {
                     asset = (Asset)item.VirtualItemKey;
                     oldType = asset.row.type_id;
@@ -816,7 +825,7 @@ namespace PPTZS
                 {
                     lvAssets.SuspendLayout();
                     Asset asset;
-                    foreach (ImageListViewItem item in items)
+                    foreach (ImageListViewItem item in items.ToList())
                     {
                         asset = (Asset)item.VirtualItemKey;
                         asset.delete();
@@ -916,6 +925,7 @@ namespace PPTZS
                 // Shows the bare title before editing, so the user does not edit the "(n)" count
                 // suffix along with the name.
                 tn.Text = tag.title;
+                this.tvTypes.LabelEdit = true;
                 tn.BeginEdit();
             }
         }
@@ -939,6 +949,7 @@ namespace PPTZS
                 }
             }
             e.CancelEdit = true;
+            this.tvTypes.LabelEdit = false;
             // The edit is cancelled even after a successful save. The new name lives in tag.title,
             // and refreshAssetTypeTitle then rewrites the text as title plus count. Committing the
             // label would leave the node without its "(n)" suffix.
@@ -961,6 +972,7 @@ namespace PPTZS
                 typesCountDic.Add(id, 0);
                 // Opens the name editor at once. If the user cancels, the group keeps the default
                 // title it was inserted with.
+                this.tvTypes.LabelEdit = true;
                 node.BeginEdit();
             }
             else

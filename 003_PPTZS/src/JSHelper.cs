@@ -109,7 +109,7 @@ namespace PPTZS
             {
                 if (function_name != string.Empty)
                 {
-                    string json = string.Format("{{\"status\":{0}, \"info\":\"{1}\", \"data\":{2}}}", status, info, data);
+                    string json = string.Format("{{\"status\":{0}, \"info\":\"{1}\", \"data\":{2}}}", status, HttpUtility.JavaScriptStringEncode(info), data);
                     CallJS(function_name, new object[] { json });
                 }
             }
@@ -165,7 +165,7 @@ namespace PPTZS
                 r.info = e.Message;
             }
 
-            string result = string.Format("{{\"status\":{0}, \"info\":\"{1}\", \"data\":{2}}}", r.status, r.info, r.data);
+            string result = string.Format("{{\"status\":{0}, \"info\":\"{1}\", \"data\":{2}}}", r.status, HttpUtility.JavaScriptStringEncode(r.info), r.data);
             if (async)
             {
                 try

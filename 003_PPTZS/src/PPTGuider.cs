@@ -99,57 +99,62 @@ namespace PPTZS
         public void ApplyTemplate2003(string filename)
         {
             Dictionary<Int32, Design> designMatch = new Dictionary<Int32, Design>();
-            // Opened read-only, untitled and without a window; closed at the end, which is skipped
-            // if any step throws.
+            // Opened read-only, untitled and without a window; closed at the end, even if a step
+            // throws.
             Presentation p2003 = this.ppt.Presentations.Open(filename,MsoTriState.msoFalse,MsoTriState.msoFalse,MsoTriState.msoFalse);
-            Presentation p = this.ppt.ActivePresentation;
-            foreach (Slide s2003 in p2003.Slides)
+            try
             {
-                Design d;
-                // Each source design is cloned into the active deck once and reused for every
-                // slide sharing it.
-                if (!designMatch.TryGetValue(s2003.Design.Index, out d))
+                Presentation p = this.ppt.ActivePresentation;
+                foreach (Slide s2003 in p2003.Slides)
                 {
-                    d = p.Designs.Clone(s2003.Design, 1);
-                    designMatch.Add(s2003.Design.Index, d);
+                    Design d;
+                    // Each source design is cloned into the active deck once and reused for every
+                    // slide sharing it.
+                    if (!designMatch.TryGetValue(s2003.Design.Index, out d))
+                    {
+                        d = p.Designs.Clone(s2003.Design, 1);
+                        designMatch.Add(s2003.Design.Index, d);
+                    }
+                    Slide s = null;
+                    // Source slides beyond the active deck's count have no counterpart and are
+                    // skipped.
+                    if (p.Slides.Count >= (s2003.SlideIndex))
+                    {
+                        s = p.Slides[s2003.SlideIndex];
+                        s.Design = d;
+                    }
                 }
-                Slide s = null;
-                // Source slides beyond the active deck's count have no counterpart and are
-                // skipped.
-                if (p.Slides.Count >= (s2003.SlideIndex))
+
+                Design last_design = null;
+                Int32 index = 1;
+
+                // Stops after the second entry, so last_design is the second cloned design, or the
+                // first if there is only one.
+                foreach (Design d in designMatch.Values)
                 {
-                    s = p.Slides[s2003.SlideIndex];
-                    s.Design = d;
+                    last_design = d;
+                    if (++index > 2)
+                        break;
                 }
-            }
 
-            Design last_design = null;
-            Int32 index = 1;
-
-            // Stops after the second entry, so last_design is the second cloned design, or the
-            // first if there is only one.
-            foreach (Design d in designMatch.Values)
-            {
-                last_design = d;
-                if (++index > 2)
-                    break;
-            }
-
-            // Starts at the source slide count, so the last matched slide is assigned again, and
-            // every active slide after it gets last_design.
-            for (int i = p2003.Slides.Count; i <= p.Slides.Count; i++)
-            {
-                p.Slides[i].Design = last_design;
-            }
+                // Starts at the source slide count, so the last matched slide is assigned again, and
+                // every active slide after it gets last_design.
+                for (int i = p2003.Slides.Count; i <= p.Slides.Count; i++)
+                {
+                    p.Slides[i].Design = last_design;
+                }
             
-            // Deletes from the highest index down so removals don't shift designs still to be
-            // visited; keeps the first designMatch.Count designs.
-            for(int i = p.Designs.Count; i > designMatch.Count; i--)
-            {
-                p.Designs[i].Delete();
+                // Deletes from the highest index down so removals don't shift designs still to be
+                // visited; keeps the first designMatch.Count designs.
+                for(int i = p.Designs.Count; i > designMatch.Count; i--)
+                {
+                    p.Designs[i].Delete();
+                }
             }
-
-            p2003.Close();
+            finally
+            {
+                p2003.Close();
+            }
         }
 
         public void demo()

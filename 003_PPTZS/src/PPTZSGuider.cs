@@ -195,6 +195,7 @@ namespace PPTZS
             {
                 bwUpload = new BackgroundWorker();
                 bwUpload.DoWork += new DoWorkEventHandler(bwUpload_DoWork);
+                bwUpload.RunWorkerCompleted += (s, e) => { if (e.Error != null) MessageBox.Show(e.Error.Message); };
                 bwUpload.RunWorkerAsync(slideFolderPath);
             }
             catch (System.Exception)
@@ -219,10 +220,11 @@ namespace PPTZS
                 {
                     byte[] returnByte = wc.UploadFile("http://share.example/Index/Index/UploadFromClient", "POST", uploadZip);
                     var ret = System.Text.Encoding.UTF8.GetString(returnByte);
-                    if (ret.StartsWith("http"))
+                    Uri url;
+                    // Only an http or https address is opened, never another program or file.
+                    if (Uri.TryCreate(ret.Trim(), UriKind.Absolute, out url) && (url.Scheme == Uri.UriSchemeHttp || url.Scheme == Uri.UriSchemeHttps))
                     {
-                        ret = ret.Trim();
-                        CommonTool.Open(ret);
+                        CommonTool.Open(url.AbsoluteUri);
                         return;
                     }
                 }

@@ -63,12 +63,12 @@ namespace PPTZS
             }
         }
 
-        public object ExecuteScalar(string sql)
+        public object ExecuteScalar(string sql, IList<string> values = null)
         {
             using (SQLiteConnection conn = new SQLiteConnection(_connectionString))
             {
                 conn.Open();
-                return Command(conn, sql, null).ExecuteScalar();
+                return Command(conn, sql, values).ExecuteScalar();
             }
         }
 

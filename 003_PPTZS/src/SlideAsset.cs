@@ -158,9 +158,8 @@ namespace PPTZS
             this.CopyWithSourceFormating(PPTGuider.Instance.Selection.SlideRange, presentation);
             presentation.SaveAs(fileName, PpSaveAsFileType.ppSaveAsDefault, MsoTriState.msoTriStateMixed);
             int intThumbWidth = 600;
-            // Height keeps the active deck's aspect ratio, for example 540/720 gives 450 at width
-            // 600. It uses the active deck rather than the new one, which holds the same slides.
-            int intThumbHeight = (int)((600f * this.ppt.ActivePresentation.PageSetup.SlideHeight) / this.ppt.ActivePresentation.PageSetup.SlideWidth);
+            // Height keeps the new deck's aspect ratio, for example 540/720 gives 450 at width 600.
+            int intThumbHeight = (int)((600f * presentation.PageSetup.SlideHeight) / presentation.PageSetup.SlideWidth);
             string format = "PNG";
             for (int i = 1; i <= presentation.Slides.Count; i++)
             {
@@ -220,11 +219,13 @@ namespace PPTZS
                 slide.Export(imagepath, format, intThumbWidth, intThumbHeight);
                 if (!File.Exists(imagepath))
                 {
+                    presentation.Close();
                     return false;
                 }
                 string path = Path.Combine(this.UnpackDir, "ribbon" + i.ToString() + ".PNG");
                 CommonTool.ResizeImage(imagepath, path, 150, 150);
             }
+            presentation.Close();
             return true;
         }
     }

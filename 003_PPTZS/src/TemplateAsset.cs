@@ -10,9 +10,9 @@ namespace PPTZS
     public class TemplateAsset : SlideAsset
     {
         /// <summary>
-        /// Copies the template file to the internet cache folder and opens that copy, so the stored
-        /// file is never opened directly. A failed copy is ignored, and the open then uses whatever
-        /// file already exists at that path.
+        /// Copies the template file to the internet cache folder and opens that copy untitled, so the
+        /// stored file is never opened directly and saving asks where to. A failed copy is ignored,
+        /// and the open then uses whatever file already exists at that path.
         /// </summary>
         public Presentation NewPPTUseTemplate()
         {
@@ -25,7 +25,7 @@ namespace PPTZS
             catch
             {
             }
-            return this.ppt.Presentations.Open(path, MsoTriState.msoFalse, MsoTriState.msoFalse, MsoTriState.msoTrue);
+            return this.ppt.Presentations.Open(path, MsoTriState.msoFalse, MsoTriState.msoTrue, MsoTriState.msoTrue);
         }
 
         public override void use()
@@ -88,9 +88,12 @@ namespace PPTZS
                     this.ppt.Activate();
                     return;
                 }
-                catch
+                catch (Exception exception)
                 {
-                    num--;
+                    if (--num < 0)
+                    {
+                        MessageBox.Show(exception.Message);
+                    }
                 }
             }
         }

@@ -30,12 +30,11 @@ namespace PPTZS
             UpdateInfo info = e.Result as UpdateInfo;
             if (info != null)
             {
-                // An empty AppUrl means no update: either the server listed none or
-                // loading/parsing failed before AppUrl was set.
-                if (info.AppUrl == string.Empty)
+                // An empty AppUrl means the server listed no update; null means the check failed.
+                if (string.IsNullOrEmpty(info.AppUrl))
                 {
                     if (!info.isAuto)
-                        MessageBox.Show(PPTZSMain.Properties.Resources.notNeedUpdate, PPTZSMain.Properties.Resources.appName);
+                        MessageBox.Show(info.AppUrl == null ? PPTZSMain.Properties.Resources.connectFailed : PPTZSMain.Properties.Resources.notNeedUpdate, PPTZSMain.Properties.Resources.appName);
                     // This early return skips clearing _bwCheckUpdate, so the finished worker
                     // stays referenced until the next check.
                     return;
@@ -52,7 +51,7 @@ namespace PPTZS
             UpdateInfo info = new UpdateInfo();
             info.isAuto = isAuto;
 
-            // Any failure (network, bad XML, a missing node giving a null reference) is swallowed;
+            // Any failure (network, bad XML, a missing node giving a null reference) clears AppUrl;
             // fields read so far keep their values and the result goes back as usual.
             try
             {
@@ -70,6 +69,7 @@ namespace PPTZS
             }
             catch
             {
+                info.AppUrl = null;
             }
             e.Result = info;
         }

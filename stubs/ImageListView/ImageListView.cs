@@ -86,9 +86,10 @@ namespace Manina.Windows.Forms
             }
             public int Count { get { return Snapshot().Count; } }
             public ImageListViewItem this[int index] { get { return Snapshot()[index]; } }
+            // Like the control's, enumeration walks the items themselves, so removing one during it fails.
             public IEnumerator<ImageListViewItem> GetEnumerator()
             {
-                return Snapshot().GetEnumerator();
+                return owner.Items.Where(i => i.Selected).GetEnumerator();
             }
             IEnumerator IEnumerable.GetEnumerator()
             {
