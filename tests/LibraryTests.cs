@@ -69,7 +69,7 @@ namespace PPTZS.Tests
             asset.row.note = "note";
             Assert.True(asset.save());
             Assert.Equal(1L, SQLiteHelper.Instance.ExecuteScalar("select count(*) from assets where sha1='" + asset.row.sha1 + "'"));
-            int id = Convert.ToInt32(SQLiteHelper.Instance.ExecuteScalar("select max(id) from assets"));
+            int id = asset.row.id;
 
             Asset back = Asset.fromData(id);
             Assert.IsType<SlideAsset>(back);
