@@ -8,10 +8,10 @@ namespace PPTIsRunning64
         static int Main(string[] args)
         {
             // Exit code is the result: 1 when any process named powerpnt exists, otherwise 0.
-            foreach (Process clsProcess in Process.GetProcesses())
+            foreach (Process process in Process.GetProcesses())
             {
                 // ProcessName carries no ".exe", so a case-insensitive name match is enough.
-                if (clsProcess.ProcessName.ToString().ToLower() == "powerpnt")
+                if (process.ProcessName.ToString().ToLower() == "powerpnt")
                 {
                     return 1;
                 }

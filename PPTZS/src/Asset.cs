@@ -230,8 +230,7 @@ namespace PPTZS
             string uploadUrl = string.Empty;
             try
             {
-                string type = string.Empty;
-                type = (string)SQLiteHelper.Instance.ExecuteScalar("select title from assetType where id=" + row.type_id);
+                string type = (string)SQLiteHelper.Instance.ExecuteScalar("select title from assetType where id=" + row.type_id);
                 type = HttpUtility.UrlEncode(type);
                 string note = HttpUtility.UrlEncode(row.note);
                 string title = HttpUtility.UrlEncode(row.title);
@@ -267,8 +266,8 @@ namespace PPTZS
                     for (int i = 1; i >= 0; i--)
                     {
                         byte[] responseArray = myWebClient.UploadFile(uploadUrl, "POST", tfile);
-                        string args = System.Text.Encoding.UTF8.GetString(responseArray);
-                        if (args == "1")
+                        string result = System.Text.Encoding.UTF8.GetString(responseArray);
+                        if (result == "1")
                         {
                             break;
                         }
@@ -322,51 +321,51 @@ namespace PPTZS
                 throw new Exception("Documento atual como somente leitura e não pode ser extraído material!");
             }
 
-            Asset row = fromData(PPTGuider.Instance.Selection.Type.ToString());
-            if (row == null)
+            Asset asset = fromData(PPTGuider.Instance.Selection.Type.ToString());
+            if (asset == null)
             {
                 return null;
             }
 
-            if (row.row.ppSelectionType == PpSelectionType.ppSelectionShapes.ToString())
+            if (asset.row.ppSelectionType == PpSelectionType.ppSelectionShapes.ToString())
             {
-                row.row.msoShapeType = PPTGuider.Instance.Selection.ShapeRange.Type.ToString();
+                asset.row.msoShapeType = PPTGuider.Instance.Selection.ShapeRange.Type.ToString();
             }
-            else if (row.row.ppSelectionType == PpSelectionType.ppSelectionText.ToString())
+            else if (asset.row.ppSelectionType == PpSelectionType.ppSelectionText.ToString())
             {
-                row.row.msoShapeType = Microsoft.Office.Core.MsoShapeType.msoTextEffect.ToString();
+                asset.row.msoShapeType = Microsoft.Office.Core.MsoShapeType.msoTextEffect.ToString();
             }
-            else if (row.row.ppSelectionType != PpSelectionType.ppSelectionSlides.ToString())
+            else if (asset.row.ppSelectionType != PpSelectionType.ppSelectionSlides.ToString())
             {
                 return null;
             }
 
-            row.row.pv = Convert.ToInt32(Convert.ToDouble(PPTGuider.Instance.ppt.Version, CultureInfo.InvariantCulture));
-            row.initAssetFromPPT();
-            return row;
+            asset.row.pv = Convert.ToInt32(Convert.ToDouble(PPTGuider.Instance.ppt.Version, CultureInfo.InvariantCulture));
+            asset.initAssetFromPPT();
+            return asset;
         }
 
         private static Asset fromData(string assetType)
         {
-            Asset row = null;
+            Asset asset = null;
             if (assetType == PpSelectionType.ppSelectionSlides.ToString())
             {
-                row = new SlideAsset();
+                asset = new SlideAsset();
             }
             else if (assetType == PpSelectionType.ppSelectionShapes.ToString() || assetType == PpSelectionType.ppSelectionText.ToString())
             {
-                row = new ShapeAsset();
+                asset = new ShapeAsset();
             }
             else if (assetType == "ppSelectionTemplate")
             {
-                row = new TemplateAsset();
+                asset = new TemplateAsset();
             }
-            if (row == null)
+            if (asset == null)
             {
                 return null;
             }
-            row.row.ppSelectionType = assetType;
-            return row;
+            asset.row.ppSelectionType = assetType;
+            return asset;
         }
 
         public string UnpackDir
@@ -444,59 +443,59 @@ namespace PPTZS
 
         public static Asset fromData(IDataReader rs)
         {
-            Asset row = fromData(rs.GetString(8));
-            if (row == null)
+            Asset asset = fromData(rs.GetString(8));
+            if (asset == null)
             {
                 return null;
             }
-            row.row.id = rs.GetInt32(0);
-            row.row.sha1 = rs.GetString(1);
-            row.row.note = rs.GetString(2);
-            row.row.title = rs.GetString(3);
-            row.row.slideCount = rs.GetInt32(4);
-            row.row.time = rs.GetString(5);
-            row.row.type_id = rs.GetInt32(6);
-            row.row.pv = rs.GetInt32(7);
-            row.row.msoShapeType = rs.GetString(9);
-            row.row.password = rs.GetString(10);
-            row.row.size = rs.GetInt32(11);
-            return row;
+            asset.row.id = rs.GetInt32(0);
+            asset.row.sha1 = rs.GetString(1);
+            asset.row.note = rs.GetString(2);
+            asset.row.title = rs.GetString(3);
+            asset.row.slideCount = rs.GetInt32(4);
+            asset.row.time = rs.GetString(5);
+            asset.row.type_id = rs.GetInt32(6);
+            asset.row.pv = rs.GetInt32(7);
+            asset.row.msoShapeType = rs.GetString(9);
+            asset.row.password = rs.GetString(10);
+            asset.row.size = rs.GetInt32(11);
+            return asset;
         }
         public static Asset fromData(AssetRow row)
         {
-            Asset ass = fromData(row.ppSelectionType);
-            if (ass == null)
+            Asset asset = fromData(row.ppSelectionType);
+            if (asset == null)
             {
                 return null;
             }
-            ass.row = row;
-            return ass;
+            asset.row = row;
+            return asset;
         }
         public static Asset fromData(string sha1, string ppSelectionType, string pv, string password, int slideCount)
         {
-            Asset row = fromData(ppSelectionType);
-            if (row == null)
+            Asset asset = fromData(ppSelectionType);
+            if (asset == null)
             {
                 return null;
             }
-            row.row.sha1 = sha1;
-            row.row.pv = Convert.ToInt32(Convert.ToDouble(pv, CultureInfo.InvariantCulture));
-            row.row.password = password;
-            row.row.slideCount = slideCount;
-            return row;
+            asset.row.sha1 = sha1;
+            asset.row.pv = Convert.ToInt32(Convert.ToDouble(pv, CultureInfo.InvariantCulture));
+            asset.row.password = password;
+            asset.row.slideCount = slideCount;
+            return asset;
         }
         public static Asset fromData(int asset_id)
         {
-            Asset row = null;
+            Asset asset = null;
             string sql = string.Format("select * from assets where id={0}", asset_id);
             SQLiteHelper.Instance.ExecuteReader(sql, delegate(IDataReader rs)
             {
                 if (rs.Read())
                 {
-                    row = fromData(rs);
+                    asset = fromData(rs);
                 }
             });
-            return row;
+            return asset;
         }
         protected string getMainFilename()
         {
@@ -564,7 +563,7 @@ namespace PPTZS
             return true;
         }
 
-        public string getTumb()
+        public string getThumb()
         {
             string ret = string.Empty;
             if (row.sha1 != string.Empty && BaseDir != string.Empty)
@@ -576,7 +575,7 @@ namespace PPTZS
         }
 
         protected delegate void CreateSnapShotHandler();
-        protected void CalSha1AndCreateThumbAndZip(string tempMainFile, CreateSnapShotHandler hander)
+        protected void CalSha1AndCreateThumbAndZip(string tempMainFile, CreateSnapShotHandler handler)
         {
             //创建文件夹名字
             string tempDir = Path.GetDirectoryName(tempMainFile);
@@ -595,9 +594,9 @@ namespace PPTZS
                 row.size = (int)fi.Length;
             }
             Directory.Move(tempDir, UnpackDir);
-            if( hander!=null )
+            if( handler!=null )
             {
-                hander();
+                handler();
             }
         }
 

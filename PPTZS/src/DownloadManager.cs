@@ -24,16 +24,16 @@ namespace PPTZS
                 url = "http://" + AppConfig.Instance.DefaultServer + url;
             }
             var localFile = getLocalFileName(sha1);
-            var folderPath = Path.GetFileName(localFile);
+            var fileName = Path.GetFileName(localFile);
             NameValueCollection extraData = new NameValueCollection(4);
             extraData.Add("call_back", progress_callback);
             extraData.Add("token", token);
-            extraData.Add("filename", folderPath);
+            extraData.Add("filename", fileName);
             extraData.Add("sha1", sha1);
             WebClient wc = new WebClient();
             wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(wc_DownloadProgressChanged);
             wc.DownloadFileCompleted += new AsyncCompletedEventHandler(wc_DownloadFileCompleted);
-            dlTask dl_info = new dlTask(url,folderPath,wc);
+            dlTask dl_info = new dlTask(url,fileName,wc);
             try
             {
                 _dlTasks.Add(token, dl_info);

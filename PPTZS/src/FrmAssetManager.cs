@@ -1026,11 +1026,11 @@ namespace PPTZS
         {
             if (this.lvAssets.SelectedItems.Count > 0)
             {
-                ImageListViewItem lv = this.lvAssets.SelectedItems[0];
-                if (lv != null)
+                ImageListViewItem item = this.lvAssets.SelectedItems[0];
+                if (item != null)
                 {
-                    PPTDebug.Instance.output("lv!=null");
-                    Asset asset = (Asset)lv.VirtualItemKey;
+                    PPTDebug.Instance.output("item!=null");
+                    Asset asset = (Asset)item.VirtualItemKey;
                     if (asset == null) { return; }
                     asset.use();
                 }
@@ -1043,8 +1043,8 @@ namespace PPTZS
             this.lvAssets.HitTest(new Point(e.X, e.Y),out info);
             if (info.ItemHit)
             {
-                ImageListViewItem lv=this.lvAssets.Items[info.ItemIndex];
-                Asset asset = (Asset)lv.VirtualItemKey;
+                ImageListViewItem item=this.lvAssets.Items[info.ItemIndex];
+                Asset asset = (Asset)item.VirtualItemKey;
                 if (asset == null) { return; }
                 asset.use();
             }

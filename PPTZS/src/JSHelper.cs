@@ -41,25 +41,25 @@ namespace PPTZS
         //直接插入
         public void AssetUse(string sha1, string ppSelectionType, string pv, string password, int slideCount, bool isOpen)
         {
-            Asset row = Asset.fromData(sha1, ppSelectionType, pv, password, slideCount);
-            if (isOpen && row is SlideAsset)
+            Asset asset = Asset.fromData(sha1, ppSelectionType, pv, password, slideCount);
+            if (isOpen && asset is SlideAsset)
             {
-                SlideAsset slideRow = (SlideAsset)row;
-                slideRow.Open();
+                SlideAsset slideAsset = (SlideAsset)asset;
+                slideAsset.Open();
             }
             else
             {
-                row.use();
+                asset.use();
             }
         }
 
         public Boolean AssetVerify(string sha1, string ppSelectionType, string pv, string password, int slideCount)
         {
-            Asset row = Asset.fromData(sha1, ppSelectionType, pv, password, slideCount);
+            Asset asset = Asset.fromData(sha1, ppSelectionType, pv, password, slideCount);
             Boolean result = true;
             try
             {
-                result = row.verify();
+                result = asset.verify();
             }
             catch
             {
@@ -133,15 +133,15 @@ namespace PPTZS
                         r.data = SQLiteHelper.Instance.GetJson(jo["sql"].ToString());
                         break;
                     case "SQLiteExecute":
-                        int rEffect = SQLiteHelper.Instance.ExecuteNonQuery(jo["sql"].ToString());
-                        if (rEffect > 0)
+                        int rowsAffected = SQLiteHelper.Instance.ExecuteNonQuery(jo["sql"].ToString());
+                        if (rowsAffected > 0)
                         {
                             if (FrmAssetManager.instance != null)
                             {
                                 FrmAssetManager.instance.refreshShow();
                             }
                         }
-                        r.data = rEffect.ToString();
+                        r.data = rowsAffected.ToString();
                         break;
                     case "DownloadFile":
                         _dlMgr.DownloadFile(jo["sha1"].ToString(), jo["url"].ToString(), jo["token"].ToString(), jo["callback"].ToString());

@@ -10,12 +10,12 @@ namespace PPTZS
 {
     public sealed class PPTGuider
     {
-        public delegate void SelectChangeHanlder(Selection Sel);
+        public delegate void SelectChangeHandler(Selection Sel);
 
         Selection _sel;
-        public static Application spa;
-        Application pa;
-        SelectChangeHanlder l;
+        public static Application defaultApp;
+        Application _app;
+        SelectChangeHandler _selectChange;
 
         public Selection Selection
         {
@@ -31,24 +31,24 @@ namespace PPTZS
         {
             get
             {
-                // Resolution order: an already chosen instance, then the static spa, else a newly
+                // Resolution order: an already chosen instance, then the static defaultApp, else a newly
                 // started PowerPoint, which then stays cached.
-                if (pa != null)
-                    return pa;
-                if (spa != null)
-                    pa = spa;
+                if (_app != null)
+                    return _app;
+                if (defaultApp != null)
+                    _app = defaultApp;
                 else
-                    pa = new ApplicationClass();
-                return pa;
+                    _app = new ApplicationClass();
+                return _app;
             }
             set
             {
-                pa = value;
-                pa.WindowSelectionChange += pa_WindowSelectionChange;
+                _app = value;
+                _app.WindowSelectionChange += app_WindowSelectionChange;
             }
         }
 
-        public void Past2CurrentPPT()
+        public void Paste2CurrentPPT()
         {
             // Executes the built-in control with id 22 through the command bars, so it acts on
             // whatever PowerPoint currently has selected.
@@ -64,7 +64,7 @@ namespace PPTZS
                 copybtn.Execute();
         }
 
-        public void Past2CurrentSlide()
+        public void Paste2CurrentSlide()
         {
             // Pasting needs a target slide, so an empty deck first gets one text-layout slide.
             if (ppt.ActivePresentation.Slides.Count == 0)
@@ -73,7 +73,7 @@ namespace PPTZS
             }
             try
             {
-                this.Past2CurrentPPT();
+                this.Paste2CurrentPPT();
             }
             catch
             {
@@ -82,18 +82,18 @@ namespace PPTZS
         }
 
 
-        public event SelectChangeHanlder SelectChangeEvent
+        public event SelectChangeHandler SelectChangeEvent
         {
-            // Delegates are immutable, so Combine and Remove return new lists that replace l.
-            add { l = (SelectChangeHanlder)Delegate.Combine(l, value); }
-            remove { l = (SelectChangeHanlder)Delegate.Remove(l, value); }
+            // Delegates are immutable, so Combine and Remove return new lists that replace _selectChange.
+            add { _selectChange = (SelectChangeHandler)Delegate.Combine(_selectChange, value); }
+            remove { _selectChange = (SelectChangeHandler)Delegate.Remove(_selectChange, value); }
         }
 
-        void pa_WindowSelectionChange(Selection Sel)
+        void app_WindowSelectionChange(Selection Sel)
         {
             _sel = Sel;
-            if (l != null)
-                l(Sel);
+            if (_selectChange != null)
+                _selectChange(Sel);
         }
 
         public void ApplyTemplate2003(string filename)

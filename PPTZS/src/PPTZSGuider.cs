@@ -29,13 +29,13 @@ namespace PPTZS
                 System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
 
                 //升级判断
-                int ruser = 1;
+                int runCount = 1;
                 if (AppConfig.Instance.RunTime != "")
                 {
-                    ruser = Convert.ToInt32(AppConfig.Instance.RunTime) + 1;
+                    runCount = Convert.ToInt32(AppConfig.Instance.RunTime) + 1;
                 }
 
-                AppConfig.Instance.RunTime = ruser.ToString();
+                AppConfig.Instance.RunTime = runCount.ToString();
 
                 if (AppConfig.Instance.AutoUpdate == true.ToString())
                 {
@@ -71,11 +71,11 @@ namespace PPTZS
         {
             try
             {
-                var slide = Asset.fromData(asset_id);
-                if (slide is SlideAsset)
+                var asset = Asset.fromData(asset_id);
+                if (asset is SlideAsset)
                 {
-                    var obj_slide=(SlideAsset)slide;
-                    obj_slide.Open();
+                    var slideAsset=(SlideAsset)asset;
+                    slideAsset.Open();
                 }
             }
             catch (Exception e)
@@ -103,8 +103,8 @@ namespace PPTZS
                         }
                         if (AppConfig.Instance.ShowAddSuccessMessage != false.ToString())
                         {
-                            var frm1 = new FrmAssetAddSuccess();
-                            frm1.ShowDialog();
+                            var frmSuccess = new FrmAssetAddSuccess();
+                            frmSuccess.ShowDialog();
                         }
                     }
                 }

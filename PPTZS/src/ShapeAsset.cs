@@ -154,7 +154,7 @@ namespace PPTZS
                     {
                         Clipboard.SetDataObject(dro);
                         ppt.Activate();
-                        PPTGuider.Instance.Past2CurrentSlide();
+                        PPTGuider.Instance.Paste2CurrentSlide();
                         break;
                     }
                     catch (Exception err)

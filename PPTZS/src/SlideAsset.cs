@@ -37,7 +37,7 @@ namespace PPTZS
         /// paste failure; the end of the loop also returns false, so callers cannot read success
         /// from the result.
         /// </summary>
-        private bool CopyWithSourceFormating(SlideRange srcSlides, Presentation destPPT)
+        private bool CopyWithSourceFormatting(SlideRange srcSlides, Presentation destPPT)
         {
             foreach (Slide slide in srcSlides)
             {
@@ -155,7 +155,7 @@ namespace PPTZS
             string fileName = Path.Combine(folder, getMainFilename());
             // The presentation is created without a window so the copy is not shown to the user.
             Presentation presentation = this.ppt.Presentations.Add(MsoTriState.msoFalse);
-            this.CopyWithSourceFormating(PPTGuider.Instance.Selection.SlideRange, presentation);
+            this.CopyWithSourceFormatting(PPTGuider.Instance.Selection.SlideRange, presentation);
             presentation.SaveAs(fileName, PpSaveAsFileType.ppSaveAsDefault, MsoTriState.msoTriStateMixed);
             int intThumbWidth = 600;
             // Height keeps the new deck's aspect ratio, for example 540/720 gives 450 at width 600.
@@ -192,7 +192,7 @@ namespace PPTZS
             // Opened read-only and without a window; it is only a source for the copy and is
             // closed right after.
             Presentation presentation = this.ppt.Presentations.Open(this.MainFile, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
-            this.CopyWithSourceFormating(presentation.Slides.Range(Type.Missing), this.ppt.ActivePresentation);
+            this.CopyWithSourceFormatting(presentation.Slides.Range(Type.Missing), this.ppt.ActivePresentation);
             presentation.Close();
             this.ppt.Activate();
         }
