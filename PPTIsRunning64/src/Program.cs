@@ -11,7 +11,7 @@ namespace PPTIsRunning64
             foreach (Process process in Process.GetProcesses())
             {
                 // ProcessName carries no ".exe", so a case-insensitive name match is enough.
-                if (process.ProcessName.ToString().ToLower() == "powerpnt")
+                if (process.ProcessName.ToLower() == "powerpnt")
                 {
                     return 1;
                 }

@@ -85,7 +85,6 @@ namespace PPTZS
             var call_back = extraData["call_back"];
             var token = extraData["token"];
             var filename = extraData["filename"];
-            var password = extraData["password"];
 
             _dlTasks.Remove(token);
 

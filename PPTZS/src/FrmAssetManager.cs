@@ -734,8 +734,7 @@ namespace PPTZS
             ImageListView.ImageListViewSelectedItemCollection items =
                 (ImageListView.ImageListViewSelectedItemCollection)
                 e.Data.GetData(this.lvAssets.SelectedItems.GetType());
-            Point clientPoint = new Point(0,0);
-            clientPoint.X = e.X;clientPoint.Y = e.Y;
+            Point clientPoint = new Point(e.X, e.Y);
             // DragEventArgs gives screen coordinates, and GetNodeAt needs tree-client coordinates.
             clientPoint = this.tvTypes.PointToClient(clientPoint);
             TreeNode tn = this.tvTypes.GetNodeAt(clientPoint);

@@ -71,14 +71,7 @@ namespace PPTZS
             {
                 ppt.ActivePresentation.Slides.Add(1, PpSlideLayout.ppLayoutText);
             }
-            try
-            {
-                this.Paste2CurrentPPT();
-            }
-            catch
-            {
-                throw;
-            }
+            this.Paste2CurrentPPT();
         }
 
 
@@ -99,8 +92,7 @@ namespace PPTZS
         public void ApplyTemplate2003(string filename)
         {
             Dictionary<Int32, Design> designMatch = new Dictionary<Int32, Design>();
-            // Opened read-only, untitled and without a window; closed at the end, even if a step
-            // throws.
+            // Opened without a window; closed at the end, even if a step throws.
             Presentation p2003 = this.ppt.Presentations.Open(filename,MsoTriState.msoFalse,MsoTriState.msoFalse,MsoTriState.msoFalse);
             try
             {

@@ -11,7 +11,6 @@ using System.Net;
 
 
 using Microsoft.Office.Interop.PowerPoint;
-using PPPlus = Microsoft.Office.Interop.PowerPoint;
 
 namespace PPTZS
 {
@@ -178,14 +177,10 @@ namespace PPTZS
             var slideFilePath = Path.Combine(slideFolderPath, slideFileName);
             
 
-            PPPlus._Application m_objApp;
-            PPPlus._Presentation m_objPres;
-
-            m_objApp = PPTGuider.Instance.ppt;
-            m_objPres = (PPPlus._Presentation)m_objApp.ActivePresentation;
+            Presentation presentation = PPTGuider.Instance.ppt.ActivePresentation;
 
             int i = 1;
-            foreach (PPPlus.Slide slide in m_objPres.Slides)
+            foreach (Slide slide in presentation.Slides)
             {
                 slide.Export(slideFolderPath + "/" + i.ToString() + ".jpg", "jpg", 0, 0);
                 i++;

@@ -16,39 +16,28 @@ namespace PPTZS
         private bool saveClipFormat2Dic(List<string> findFormats, Dictionary<string, object> dic)
         {
             IDataObject data = Clipboard.GetDataObject();
-            try
+            string[] formats = data.GetFormats();
+            foreach (string format in formats)
             {
-                string[] formats = data.GetFormats();
-                foreach (string format in formats)
+                try
                 {
-                    try
+                    int i = findFormats.IndexOf(format);
+                    if (i >= 0)
                     {
-                        int i = findFormats.IndexOf(format);
-                        if (i >= 0)
-                        {
-                            object v = data.GetData(format);
-                            dic.Add(format, v);
-                            findFormats.RemoveAt(i);
-                        }
-                    }
-                    catch
-                    {
-                        throw new Exception("您当前选中的素材暂时不被支持！");
+                        object v = data.GetData(format);
+                        dic.Add(format, v);
+                        findFormats.RemoveAt(i);
                     }
                 }
-                //遍历集合中剩下的找不到的
-                if (findFormats.Count != 0)
+                catch
                 {
                     throw new Exception("您当前选中的素材暂时不被支持！");
                 }
             }
-            catch
+            //遍历集合中剩下的找不到的
+            if (findFormats.Count != 0)
             {
-                throw;
-            }
-            finally
-            {
-                data = null;
+                throw new Exception("您当前选中的素材暂时不被支持！");
             }
             return true;
         }
@@ -57,17 +46,10 @@ namespace PPTZS
         {
             if (row.ppSelectionType == PpSelectionType.ppSelectionText.ToString())
             {
-                try
-                {
-                    Microsoft.Office.Interop.PowerPoint.ShapeRange shapeRange = this.sel.ShapeRange;
-                    row.msoShapeType = this.sel.ShapeRange.Type.ToString();
-                    row.ppSelectionType = PpSelectionType.ppSelectionShapes.ToString();
-                    shapeRange.Copy();
-                }
-                catch
-                {
-                    throw;
-                }
+                Microsoft.Office.Interop.PowerPoint.ShapeRange shapeRange = this.sel.ShapeRange;
+                row.msoShapeType = this.sel.ShapeRange.Type.ToString();
+                row.ppSelectionType = PpSelectionType.ppSelectionShapes.ToString();
+                shapeRange.Copy();
             }
             else
             {
@@ -136,52 +118,43 @@ namespace PPTZS
             {
                 return;
             }
-            try
+            //直接赋值clipboard
+            Dictionary<string, object> dic = (Dictionary<string, object>)CommonTool.unSerialAndUnCompressObject(MainFile);
+            PPTDebug.Instance.output("count=" + dic.Count.ToString());
+            DataObject dro = new System.Windows.Forms.DataObject();
+            foreach (KeyValuePair<string, object> pair in dic)
             {
-                //直接赋值clipboard
-                Dictionary<string, object> dic = (Dictionary<string, object>)CommonTool.unSerialAndUnCompressObject(MainFile);
-                PPTDebug.Instance.output("count=" + dic.Count.ToString());
-                DataObject dro = new System.Windows.Forms.DataObject();
-                foreach (KeyValuePair<string, object> pair in dic)
-                {
-                    PPTDebug.Instance.output(pair.Key);
-                    dro.SetData(pair.Key, pair.Value);
-                }
-                bool reConnected = false;
-                while (true)
-                {
-                    try
-                    {
-                        Clipboard.SetDataObject(dro);
-                        ppt.Activate();
-                        PPTGuider.Instance.Paste2CurrentSlide();
-                        break;
-                    }
-                    catch (Exception err)
-                    {
-                        if (!reConnected)
-                        {
-                            reConnected = true;
-                            continue;
-                        }
-                        MessageBox.Show("异常:" + err.Message + "\r\n请您确定是否开启了有道词典、金山词霸等屏幕取词工具，请先暂时关闭该类软件后再继续使用PPT助手，避免该异常发生！");
-                        break;
-                    }
-                }
+                PPTDebug.Instance.output(pair.Key);
+                dro.SetData(pair.Key, pair.Value);
             }
-            catch
+            bool reConnected = false;
+            while (true)
             {
-                throw;
+                try
+                {
+                    Clipboard.SetDataObject(dro);
+                    ppt.Activate();
+                    PPTGuider.Instance.Paste2CurrentSlide();
+                    break;
+                }
+                catch (Exception err)
+                {
+                    if (!reConnected)
+                    {
+                        reConnected = true;
+                        continue;
+                    }
+                    MessageBox.Show("异常:" + err.Message + "\r\n请您确定是否开启了有道词典、金山词霸等屏幕取词工具，请先暂时关闭该类软件后再继续使用PPT助手，避免该异常发生！");
+                    break;
+                }
             }
         }
 
         protected override bool RebuildThumbs()
         {
-            bool ret = true;
             //取文件，转换为图片，将图片存入缩略图目录
             Dictionary<string, object> dic = (Dictionary<string, object>)CommonTool.unSerialAndUnCompressObject(MainFile);
-            ret  = rebuildThumbFile(dic);
-            return ret;
+            return rebuildThumbFile(dic);
         }
     }
 }

@@ -124,8 +124,8 @@ namespace PPTZS
                         // source slide is changed in place during export.
                         MsoTriState displayMasterShapes = slide.DisplayMasterShapes;
                         slide.DisplayMasterShapes = MsoTriState.msoFalse;
-                        string environmentVariable = Environment.GetEnvironmentVariable("Temp");
-                        string imagepath = Path.Combine(environmentVariable, Guid.NewGuid().ToString("D") + ".png");
+                        string tempPath = Environment.GetEnvironmentVariable("Temp");
+                        string imagepath = Path.Combine(tempPath, Guid.NewGuid().ToString("D") + ".png");
                         // Width and height 0 export at the slide's own size.
                         slide.Export(imagepath, "PNG", 0, 0);
                         slide.DisplayMasterShapes = displayMasterShapes;
@@ -159,7 +159,7 @@ namespace PPTZS
             presentation.SaveAs(fileName, PpSaveAsFileType.ppSaveAsDefault, MsoTriState.msoTriStateMixed);
             int intThumbWidth = 600;
             // Height keeps the new deck's aspect ratio, for example 540/720 gives 450 at width 600.
-            int intThumbHeight = (int)((600f * presentation.PageSetup.SlideHeight) / presentation.PageSetup.SlideWidth);
+            int intThumbHeight = (int)((intThumbWidth * presentation.PageSetup.SlideHeight) / presentation.PageSetup.SlideWidth);
             string format = "PNG";
             for (int i = 1; i <= presentation.Slides.Count; i++)
             {
@@ -210,7 +210,7 @@ namespace PPTZS
             }
             Presentation presentation = this.ppt.Presentations.Open(this.MainFile, MsoTriState.msoTrue, MsoTriState.msoFalse, MsoTriState.msoFalse);
             int intThumbWidth = 600;
-            int intThumbHeight = (int)((600f * presentation.PageSetup.SlideHeight) / presentation.PageSetup.SlideWidth);
+            int intThumbHeight = (int)((intThumbWidth * presentation.PageSetup.SlideHeight) / presentation.PageSetup.SlideWidth);
             for (int i = 1; i <= presentation.Slides.Count; i++)
             {
                 Slide slide = presentation.Slides[i];

@@ -48,21 +48,20 @@ namespace PPTZS
             {
                 try
                 {
-                    Presentation presentation;
                     // With no presentation open, or on the retry, a new deck from the template is
                     // the only option.
                     if ((num == 0) || (this.ppt.Presentations.Count == 0))
                     {
-                        presentation = this.NewPPTUseTemplate();
+                        this.NewPPTUseTemplate();
                         this.ppt.Activate();
                         return;
                     }
-                    presentation = this.ppt.ActivePresentation;
+                    Presentation presentation = this.ppt.ActivePresentation;
                     AppConfig.Instance.InitLanguage();
-                    string prompt = string.Format(Resources.useMobanConfirmMsg, new object[0]);
+                    string prompt = Resources.useMobanConfirmMsg;
                     if (MessageBox.Show(prompt, Resources.useMobanConfirmTitle, MessageBoxButtons.YesNo) != DialogResult.Yes)
                     {
-                        presentation = this.NewPPTUseTemplate();
+                        this.NewPPTUseTemplate();
                         this.ppt.Activate();
                         return;
                     }

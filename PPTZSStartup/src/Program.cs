@@ -64,8 +64,7 @@ namespace PPTZSStartup
 
                             // The native unregister result becomes the exit code, so a caller can
                             // tell whether uninstall succeeded.
-                            int unret = DllUnregisterServer();
-                            return unret;
+                            return DllUnregisterServer();
                         }
                         else if (string.Compare(args[0], "install", true) == 0)
                         {
@@ -109,8 +108,7 @@ namespace PPTZSStartup
                                 hKey.SetValue("", "PPTZS.Connect");
                             }
 
-                            int ret = DllRegisterServer();
-                            return ret;
+                            return DllRegisterServer();
                         }
                     }
 
